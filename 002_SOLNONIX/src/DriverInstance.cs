@@ -400,7 +400,7 @@ namespace SOLNONIX
 
                 // compare
                 if ((deviceFriendlyName.Contains(targetDeviceFriendlyName)) &&
-                    (dataFlow == SolnoNix.CmDataFlow.CDF_RenderDevice) &&
+                    (dataFlow == SolnoNix.CmDataFlow.CDF_Render) &&
                     (jackType == SolnoNix.CmJackType.CJT_Speaker))
                 {
                     // Save headTrackingEndpointObj

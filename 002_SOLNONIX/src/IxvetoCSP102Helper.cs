@@ -1,5 +1,5 @@
 using System;
-using SolnoNix;
+using static SOLNONIX.SolnoNix;
 namespace SOLNONIX
 {
     public class IxvetoCSP102Helper

@@ -1,0 +1,66 @@
+/* Shared by the two SDK stand-ins in this folder (CmSolnoNix.c, CmHIDSDK.c): the SDKs' error
+ * codes, UTF-16 strings as the library marshals them, and the device file that stands in for the
+ * devices these machines lack. The file is named by the environment variable CM_DEVICES; each
+ * endpoint is a block that starts with a line [audio] or [hid], then one key=value a line. Lines
+ * starting with # are comments. Everything here is static, so each library keeps its own copy. */
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+
+enum { CE_OK, CE_UnknownError, CE_LicensingError, CE_Unsupported, CE_DeviceNotFound,
+       CE_InvalidParameter, CE_PropertyGetSetError };
+
+#define CM_STRING_UNITS 512 /* gStringBufferMaxCount: UTF-16 units inline, terminator included */
+
+/* UTF-8 text into at most units UTF-16 units, terminator included. */
+static void cm_to_utf16(const char *text, uint16_t *out, int units)
+{
+    const unsigned char *s = (const unsigned char *)text;
+    int n = 0;
+    while (*s && n < units - 1) {
+        if (*s < 0x80) { out[n++] = *s++; }
+        else if ((*s & 0xE0) == 0xC0 && s[1]) { out[n++] = ((s[0] & 0x1F) << 6) | (s[1] & 0x3F); s += 2; }
+        else if (s[1] && s[2]) { out[n++] = ((s[0] & 0x0F) << 12) | ((s[1] & 0x3F) << 6) | (s[2] & 0x3F); s += 3; }
+        else break;
+    }
+    out[n] = 0;
+}
+
+/* A UTF-16 string into UTF-8 text of at most size bytes, terminator included. */
+static void cm_from_utf16(const uint16_t *text, char *out, int size)
+{
+    int n = 0;
+    for (; *text && n < size - 3; text++) {
+        if (*text < 0x80) { out[n++] = (char)*text; }
+        else if (*text < 0x800) { out[n++] = 0xC0 | (*text >> 6); out[n++] = 0x80 | (*text & 0x3F); }
+        else { out[n++] = 0xE0 | (*text >> 12); out[n++] = 0x80 | ((*text >> 6) & 0x3F); out[n++] = 0x80 | (*text & 0x3F); }
+    }
+    out[n] = 0;
+}
+
+/* Hands each key=value line of the file's [kind] blocks to line, with the block's number among
+ * them (from 0); line may be NULL to count them. Returns the number of blocks, or -1 when the file
+ * can't be read. */
+static int cm_read_devices(const char *path, const char *kind,
+                           void (*line)(void *ctx, int block, const char *key, const char *value), void *ctx)
+{
+    char text[4096], header[64];
+    int blocks = 0, inKind = 0;
+    FILE *file = path ? fopen(path, "r") : NULL;
+    if (!file) return -1;
+    snprintf(header, sizeof header, "[%s]", kind);
+    while (fgets(text, sizeof text, file)) {
+        text[strcspn(text, "\r\n")] = 0;
+        char *equals = strchr(text, '=');
+        if (text[0] == '[') {
+            inKind = strcmp(text, header) == 0;
+            blocks += inKind;
+        } else if (inKind && text[0] != '#' && equals) {
+            *equals = 0;
+            if (line) line(ctx, blocks - 1, text, equals + 1);
+        }
+    }
+    fclose(file);
+    return blocks;
+}
