@@ -34,13 +34,12 @@ typedef struct {
 } Endpoint;
 
 typedef struct Sdk {
+    struct Sdk *next; /* first: a CmObject */
     Endpoint *endpoints; /* those of the last rebuild; earlier lists stay allocated, unused */
     int count, rebuilt;
     RemovalArrivalCallback removalArrival;
-    struct Sdk *next;
 } Sdk;
 
-static Sdk *sdks;
 static LogSettings logSettings;
 
 /* One line naming the call, where the log settings send it. */
@@ -108,13 +107,6 @@ static void announce(Sdk *sdk, Endpoint *from, int fromCount, Endpoint *to, int 
     free(matched);
 }
 
-static Sdk *find_sdk(void *sdkObj)
-{
-    Sdk *sdk = sdks;
-    while (sdk && sdk != sdkObj) sdk = sdk->next;
-    return sdk;
-}
-
 /* An endpoint of this SDK object's last rebuild, or NULL. */
 static Endpoint *find_endpoint(Sdk *sdk, void *hidEndpointObj)
 {
@@ -125,30 +117,21 @@ static Endpoint *find_endpoint(Sdk *sdk, void *hidEndpointObj)
 int CmHIDSDKInit(void **sdkObj)
 {
     log_call(__func__);
-    Sdk *sdk = calloc(1, sizeof(Sdk));
-    sdk->next = sdks;
-    sdks = sdk;
-    *sdkObj = sdk;
+    *sdkObj = cm_new_object(sizeof(Sdk));
     return CE_OK;
 }
 
 int CmHIDSDKUninit(void *sdkObj)
 {
     log_call(__func__);
-    for (Sdk **link = &sdks; *link; link = &(*link)->next)
-        if (*link == sdkObj) {
-            *link = (*link)->next;
-            free(sdkObj);
-            return CE_OK;
-        }
-    return CE_InvalidParameter;
+    return cm_free_object(sdkObj);
 }
 
 /* Announces what came and went since this object's previous rebuild; the first announces nothing. */
 int CmRebuildDeviceList(void *sdkObj)
 {
     log_call(__func__);
-    Sdk *sdk = find_sdk(sdkObj);
+    Sdk *sdk = cm_find_object(sdkObj);
     const char *path = getenv("CM_DEVICES");
     if (!sdk) return CE_InvalidParameter;
     int count = cm_read_devices(path, "hid", NULL, NULL);
@@ -168,7 +151,7 @@ int CmRebuildDeviceList(void *sdkObj)
 int CmGetHIDEndpointCount(void *sdkObj, int *count)
 {
     log_call(__func__);
-    Sdk *sdk = find_sdk(sdkObj);
+    Sdk *sdk = cm_find_object(sdkObj);
     if (!sdk) return CE_InvalidParameter;
     *count = sdk->count;
     return CE_OK;
@@ -177,7 +160,7 @@ int CmGetHIDEndpointCount(void *sdkObj, int *count)
 int CmGetHIDEndpointByIndex(void *sdkObj, int index, void **hidEndpointObj)
 {
     log_call(__func__);
-    Sdk *sdk = find_sdk(sdkObj);
+    Sdk *sdk = cm_find_object(sdkObj);
     if (!sdk || index < 0 || index >= sdk->count) return CE_InvalidParameter;
     *hidEndpointObj = &sdk->endpoints[index];
     return CE_OK;
@@ -187,7 +170,7 @@ int CmGetHIDEndpointByIndex(void *sdkObj, int index, void **hidEndpointObj)
 int CmGetProperty(void *sdkObj, void *hidEndpointObj, const uint16_t *property, int32_t *value)
 {
     log_call(__func__);
-    Endpoint *endpoint = find_endpoint(find_sdk(sdkObj), hidEndpointObj);
+    Endpoint *endpoint = find_endpoint(cm_find_object(sdkObj), hidEndpointObj);
     char name[256];
     if (!endpoint || !property || !value) return CE_InvalidParameter;
     cm_from_utf16(property, name, sizeof name);
@@ -201,7 +184,7 @@ int CmGetProperty(void *sdkObj, void *hidEndpointObj, const uint16_t *property, 
 int CmSetHIDEndpointEventCallback(void *sdkObj, void *hidEndpointObj, DataCallback *value)
 {
     log_call(__func__);
-    Endpoint *endpoint = find_endpoint(find_sdk(sdkObj), hidEndpointObj);
+    Endpoint *endpoint = find_endpoint(cm_find_object(sdkObj), hidEndpointObj);
     if (!endpoint || !value) return CE_InvalidParameter;
     endpoint->data = *value;
     for (int i = 0; i < endpoint->reportCount && endpoint->data.callback; i++)
@@ -212,7 +195,7 @@ int CmSetHIDEndpointEventCallback(void *sdkObj, void *hidEndpointObj, DataCallba
 int CmGetHIDEndpointEventCallback(void *sdkObj, void *hidEndpointObj, DataCallback *value)
 {
     log_call(__func__);
-    Endpoint *endpoint = find_endpoint(find_sdk(sdkObj), hidEndpointObj);
+    Endpoint *endpoint = find_endpoint(cm_find_object(sdkObj), hidEndpointObj);
     if (!endpoint || !value) return CE_InvalidParameter;
     *value = endpoint->data;
     return CE_OK;
@@ -221,7 +204,7 @@ int CmGetHIDEndpointEventCallback(void *sdkObj, void *hidEndpointObj, DataCallba
 int CmSetEventCallbackHIDRemovalArrival(void *sdkObj, RemovalArrivalCallback *value)
 {
     log_call(__func__);
-    Sdk *sdk = find_sdk(sdkObj);
+    Sdk *sdk = cm_find_object(sdkObj);
     if (!sdk || !value) return CE_InvalidParameter;
     sdk->removalArrival = *value;
     return CE_OK;
@@ -230,7 +213,7 @@ int CmSetEventCallbackHIDRemovalArrival(void *sdkObj, RemovalArrivalCallback *va
 int CmGetEventCallbackHIDRemovalArrival(void *sdkObj, RemovalArrivalCallback *value)
 {
     log_call(__func__);
-    Sdk *sdk = find_sdk(sdkObj);
+    Sdk *sdk = cm_find_object(sdkObj);
     if (!sdk || !value) return CE_InvalidParameter;
     *value = sdk->removalArrival;
     return CE_OK;

@@ -27,10 +27,10 @@ typedef struct {
 } EventCallback;
 
 typedef struct Sdk {
+    struct Sdk *next; /* first: a CmObject */
     Endpoint *endpoints; /* the device table of this object's last rebuild */
     int count;
     EventCallback event;
-    struct Sdk *next;
 } Sdk;
 
 /* The device table is the process's, so that a value set through one SDK object is read through
@@ -40,7 +40,6 @@ static Endpoint *devices;
 static int deviceCount;
 static char devicesPath[4096];
 static struct stat devicesStat;
-static Sdk *sdks;
 
 static int is_text(const char *name)
 {
@@ -94,17 +93,10 @@ static int load_devices(void)
     return CE_OK;
 }
 
-static Sdk *find_sdk(void *sdkObj)
-{
-    Sdk *sdk = sdks;
-    while (sdk && sdk != sdkObj) sdk = sdk->next;
-    return sdk;
-}
-
 /* The property of an endpoint that this SDK object gave out; NULL with *err set otherwise. */
 static Property *find_property(void *sdkObj, void *audioEndpointObj, const uint16_t *property, void *value, int *err)
 {
-    Sdk *sdk = find_sdk(sdkObj);
+    Sdk *sdk = cm_find_object(sdkObj);
     Endpoint *endpoint = audioEndpointObj;
     char name[256];
     *err = CE_InvalidParameter;
@@ -122,27 +114,18 @@ static Property *find_property(void *sdkObj, void *audioEndpointObj, const uint1
 
 int CmVelvoniaONEInit(void **sdkObj)
 {
-    Sdk *sdk = calloc(1, sizeof(Sdk));
-    sdk->next = sdks;
-    sdks = sdk;
-    *sdkObj = sdk;
+    *sdkObj = cm_new_object(sizeof(Sdk));
     return CE_OK;
 }
 
 int CmVelvoniaONEUninit(void *sdkObj)
 {
-    for (Sdk **link = &sdks; *link; link = &(*link)->next)
-        if (*link == sdkObj) {
-            *link = (*link)->next;
-            free(sdkObj);
-            return CE_OK;
-        }
-    return CE_InvalidParameter;
+    return cm_free_object(sdkObj);
 }
 
 int CmRebuildDeviceList(void *sdkObj)
 {
-    Sdk *sdk = find_sdk(sdkObj);
+    Sdk *sdk = cm_find_object(sdkObj);
     if (!sdk) return CE_InvalidParameter;
     int err = load_devices();
     if (err != CE_OK) return err;
@@ -153,7 +136,7 @@ int CmRebuildDeviceList(void *sdkObj)
 
 int CmGetAudioEndpointCount(void *sdkObj, int *count)
 {
-    Sdk *sdk = find_sdk(sdkObj);
+    Sdk *sdk = cm_find_object(sdkObj);
     if (!sdk) return CE_InvalidParameter;
     *count = sdk->count;
     return CE_OK;
@@ -161,7 +144,7 @@ int CmGetAudioEndpointCount(void *sdkObj, int *count)
 
 int CmGetAudioEndpointByIndex(void *sdkObj, int index, void **audioEndpointObj)
 {
-    Sdk *sdk = find_sdk(sdkObj);
+    Sdk *sdk = cm_find_object(sdkObj);
     if (!sdk || index < 0 || index >= sdk->count) return CE_InvalidParameter;
     *audioEndpointObj = &sdk->endpoints[index];
     return CE_OK;
@@ -182,7 +165,7 @@ int CmSetProperty(void *sdkObj, void *audioEndpointObj, const uint16_t *property
     Property *found = find_property(sdkObj, audioEndpointObj, property, value, &err);
     if (!found) return err;
     memcpy(found->bytes, value, found->size);
-    for (Sdk *sdk = sdks, *next; sdk; sdk = next) {
+    for (Sdk *sdk = (Sdk *)cmObjects, *next; sdk; sdk = next) {
         next = sdk->next;
         if (sdk->event.callback) sdk->event.callback(sdk, audioEndpointObj, CEID_PropertyValue, sdk->event.userData);
     }
@@ -191,7 +174,7 @@ int CmSetProperty(void *sdkObj, void *audioEndpointObj, const uint16_t *property
 
 int CmSetEventCallback(void *sdkObj, EventCallback *value)
 {
-    Sdk *sdk = find_sdk(sdkObj);
+    Sdk *sdk = cm_find_object(sdkObj);
     if (!sdk || !value) return CE_InvalidParameter;
     sdk->event = *value;
     return CE_OK;
@@ -199,7 +182,7 @@ int CmSetEventCallback(void *sdkObj, EventCallback *value)
 
 int CmGetEventCallback(void *sdkObj, EventCallback *value)
 {
-    Sdk *sdk = find_sdk(sdkObj);
+    Sdk *sdk = cm_find_object(sdkObj);
     if (!sdk || !value) return CE_InvalidParameter;
     *value = sdk->event;
     return CE_OK;

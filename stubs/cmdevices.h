@@ -13,6 +13,38 @@ enum { CE_OK, CE_UnknownError, CE_LicensingError, CE_Unsupported, CE_DeviceNotFo
 
 #define CM_STRING_UNITS 512 /* gStringBufferMaxCount: UTF-16 units inline, terminator included */
 
+/* The SDK objects that Init gave out and Uninit has not taken back. Each library's own struct
+ * starts with its link, so that it is one of these. */
+typedef struct CmObject { struct CmObject *next; } CmObject;
+static CmObject *cmObjects;
+
+static void *cm_new_object(size_t size)
+{
+    CmObject *object = calloc(1, size);
+    object->next = cmObjects;
+    cmObjects = object;
+    return object;
+}
+
+static int cm_free_object(void *sdkObj)
+{
+    for (CmObject **link = &cmObjects; *link; link = &(*link)->next)
+        if (*link == sdkObj) {
+            *link = (*link)->next;
+            free(sdkObj);
+            return CE_OK;
+        }
+    return CE_InvalidParameter;
+}
+
+/* sdkObj when it is live, else NULL. */
+static void *cm_find_object(void *sdkObj)
+{
+    CmObject *object = cmObjects;
+    while (object && object != sdkObj) object = object->next;
+    return object;
+}
+
 /* UTF-8 text into at most units UTF-16 units, terminator included. */
 static void cm_to_utf16(const char *text, uint16_t *out, int units)
 {
