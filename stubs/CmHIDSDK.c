@@ -35,8 +35,8 @@ typedef struct {
 
 typedef struct Sdk {
     struct Sdk *next; /* first: a CmObject */
-    Endpoint *endpoints; /* those of the last rebuild; earlier lists stay allocated, unused */
-    int count, rebuilt;
+    Endpoint *endpoints; /* those of the last rebuild, NULL before it; earlier lists stay allocated */
+    int count;
     RemovalArrivalCallback removalArrival;
 } Sdk;
 
@@ -68,9 +68,9 @@ static void log_call(const char *call)
     }
 }
 
-static void add_line(void *ctx, int block, const char *key, const char *value)
+static void add_line(void *entry, const char *key, const char *value)
 {
-    Endpoint *endpoint = (Endpoint *)ctx + block;
+    Endpoint *endpoint = entry;
     if (!strcmp(key, "VendorID")) endpoint->vendorID = (int)strtol(value, NULL, 0);
     else if (!strcmp(key, "ProductID")) endpoint->productID = (int)strtol(value, NULL, 0);
     else if (!strcmp(key, "InputValueCapReportID")) endpoint->reportID = (int)strtol(value, NULL, 0);
@@ -134,17 +134,15 @@ int CmRebuildDeviceList(void *sdkObj)
     Sdk *sdk = cm_find_object(sdkObj);
     const char *path = getenv("CM_DEVICES");
     if (!sdk) return CE_InvalidParameter;
-    int count = cm_read_devices(path, "hid", NULL, NULL);
+    Endpoint *endpoints;
+    int count = cm_read_devices(path, "hid", sizeof(Endpoint), add_line, (void **)&endpoints);
     if (count < 0) return CE_UnknownError;
-    Endpoint *endpoints = calloc(count + 1, sizeof(Endpoint));
-    if (cm_read_devices(path, "hid", add_line, endpoints) != count) return CE_UnknownError;
-    if (sdk->rebuilt) {
+    if (sdk->endpoints) {
         announce(sdk, sdk->endpoints, sdk->count, endpoints, count, CHEID_DeviceRemoval);
         announce(sdk, endpoints, count, sdk->endpoints, sdk->count, CHEID_DeviceArrival);
     }
     sdk->endpoints = endpoints;
     sdk->count = count;
-    sdk->rebuilt = 1;
     return CE_OK;
 }
 

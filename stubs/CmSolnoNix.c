@@ -47,9 +47,9 @@ static int is_text(const char *name)
         || !strcmp(name, "GetInstanceID") || !strcmp(name, "GetSymbolicLink");
 }
 
-static void add_property(void *ctx, int block, const char *key, const char *value)
+static void add_property(void *entry, const char *key, const char *value)
 {
-    Endpoint *endpoint = (Endpoint *)ctx + block;
+    Endpoint *endpoint = entry;
     Property *property;
     endpoint->properties = realloc(endpoint->properties, (endpoint->count + 1) * sizeof(Property));
     property = &endpoint->properties[endpoint->count++];
@@ -82,10 +82,9 @@ static int load_devices(void)
     if (devices && !strcmp(path, devicesPath) && now.st_ino == devicesStat.st_ino && now.st_size == devicesStat.st_size
         && now.st_mtim.tv_sec == devicesStat.st_mtim.tv_sec && now.st_mtim.tv_nsec == devicesStat.st_mtim.tv_nsec)
         return CE_OK;
-    int count = cm_read_devices(path, "audio", NULL, NULL);
+    Endpoint *table;
+    int count = cm_read_devices(path, "audio", sizeof(Endpoint), add_property, (void **)&table);
     if (count < 0) return CE_UnknownError;
-    Endpoint *table = calloc(count + 1, sizeof(Endpoint));
-    if (cm_read_devices(path, "audio", add_property, table) != count) return CE_UnknownError;
     devices = table;
     deviceCount = count;
     snprintf(devicesPath, sizeof devicesPath, "%s", path);

@@ -71,28 +71,33 @@ static void cm_from_utf16(const uint16_t *text, char *out, int size)
     out[n] = 0;
 }
 
-/* Hands each key=value line of the file's [kind] blocks to line, with the block's number among
- * them (from 0); line may be NULL to count them. Returns the number of blocks, or -1 when the file
- * can't be read. */
-static int cm_read_devices(const char *path, const char *kind,
-                           void (*line)(void *ctx, int block, const char *key, const char *value), void *ctx)
+/* Reads the file's [kind] blocks into *table, a new zeroed table of size-byte entries, one a block,
+ * handing each key=value line to line with its block's entry. Returns the number of entries, or -1
+ * when the file can't be read. */
+static int cm_read_devices(const char *path, const char *kind, size_t size,
+                           void (*line)(void *entry, const char *key, const char *value), void **table)
 {
     char text[4096], header[64];
     int blocks = 0, inKind = 0;
     FILE *file = path ? fopen(path, "r") : NULL;
     if (!file) return -1;
+    char *entries = calloc(1, size);
     snprintf(header, sizeof header, "[%s]", kind);
     while (fgets(text, sizeof text, file)) {
         text[strcspn(text, "\r\n")] = 0;
         char *equals = strchr(text, '=');
         if (text[0] == '[') {
             inKind = strcmp(text, header) == 0;
-            blocks += inKind;
+            if (inKind) {
+                entries = realloc(entries, (blocks + 1) * size);
+                memset(entries + blocks++ * size, 0, size);
+            }
         } else if (inKind && text[0] != '#' && equals) {
             *equals = 0;
-            if (line) line(ctx, blocks - 1, text, equals + 1);
+            line(entries + (blocks - 1) * size, text, equals + 1);
         }
     }
     fclose(file);
+    *table = entries;
     return blocks;
 }
