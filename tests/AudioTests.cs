@@ -171,6 +171,10 @@ namespace Tests
             Assert.Equal(-4, RenviVio.GetProperty("AI_Unknown", ref value, CmDataFlow.CDF_Capture, "Ixveto CSP-102", ""));
             RenviVio.strRenderJackType = "Microphone";
             Assert.Equal(-3, RenviVio.GetProperty("AI_Playback_NR_Enable", ref value, CmDataFlow.CDF_Render, "Ixveto CSP-102", ""));
+            RenviVio.strRenderJackType = "";
+            // Its name holds the ID filter's text, but its device ID can't be read.
+            Devices.Use("[audio]\nGetDeviceFriendlyName=Speakers (USB)\nGetDataFlow=0\nAI_Playback_NR_Enable=0\n");
+            Assert.Equal(-3, RenviVio.GetProperty("AI_Playback_NR_Enable", ref value, CmDataFlow.CDF_Render, "Speakers", "USB"));
             Devices.UseMissing();
             Assert.Equal(-2, RenviVio.GetProperty("AI_NR_Enable", ref value, CmDataFlow.CDF_Capture, "", ""));
             Assert.Equal(5, value);

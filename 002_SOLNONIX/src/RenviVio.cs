@@ -143,11 +143,9 @@ namespace SOLNONIX
                             pvs1 = default(CmValueString);
                             if (friendlyName != "")
                             {
-                                GetProperty(sdkObj, intPtr, "GetDeviceFriendlyName", ref pvs1);
                                 // This is a substring match, so "Speaker" also matches "Speakers
-                                // (USB)". If the name read fails, pvs1.value can stay null and
-                                // Contains would throw.
-                                if (!pvs1.value.Contains(friendlyName))
+                                // (USB)". A failed name read rejects the endpoint.
+                                if (CmErr.CE_OK != GetProperty(sdkObj, intPtr, "GetDeviceFriendlyName", ref pvs1) || !pvs1.value.Contains(friendlyName))
                                 {
                                     continue;
                                 }
@@ -158,8 +156,7 @@ namespace SOLNONIX
                                 // pvs1 is reused, so after this read it holds the device ID
                                 // instead of the friendly name. strFoundDeviceID therefore depends
                                 // on which filters ran.
-                                GetProperty(sdkObj, intPtr, "GetDeviceID", ref pvs1);
-                                if (!pvs1.value.Contains(deviceID))
+                                if (CmErr.CE_OK != GetProperty(sdkObj, intPtr, "GetDeviceID", ref pvs1) || !pvs1.value.Contains(deviceID))
                                 {
                                     continue;
                                 }
