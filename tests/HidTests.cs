@@ -106,9 +106,11 @@ namespace Tests
             File.WriteAllText(path, Devices.Tracker + Devices.OtherHid.Substring(0, 70));
             driver.RefreshHIDEndpoints();
             Assert.Equal("CHEID_DeviceArrival", string.Join(",", heard));
+            Assert.Equal(2, driver.HIDEndpointsList.Count);
             File.WriteAllText(path, Devices.OtherHid.Substring(0, 70));
             driver.RefreshHIDEndpoints();
             Assert.Equal("CHEID_DeviceArrival,CHEID_DeviceRemoval", string.Join(",", heard));
+            Assert.Single(driver.HIDEndpointsList);
 
             var registered = new HIDSDK.CmValueEventCallbackHIDRemovalArrival();
             Assert.Equal(HIDSDK.CmErr.CE_OK, driver.GetHIDEventCallbackValue(ref registered));

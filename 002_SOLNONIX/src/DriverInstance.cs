@@ -244,11 +244,12 @@ namespace SOLNONIX
         }
 
         /// <summary>
-        /// Unlike RefreshDeviceList, this does not clear HIDEndpointsList, so each call appends the
-        /// handles it finds to those already there.
+        /// Like RefreshDeviceList, this clears HIDEndpointsList first, so it holds only the handles
+        /// of this rebuild.
         /// </summary>
         public void RefreshHIDEndpoints()
         {
+            HIDEndpointsList.Clear();
             HIDSDK.CmErr ret = HIDSDK.CmRebuildDeviceList(HIDsdkObj);
             Console.WriteLine(string.Format("CmRebuildDeviceList, HIDsdkObj: {0}", HIDsdkObj));
 
