@@ -368,8 +368,9 @@ namespace SOLNONIX
         }
 
         /// <summary>
-        /// On success the caller owns sdkObj and must pass it to CloseEventCallbackValue. The
-        /// result of init is ignored, and only a non-zero handle is checked.
+        /// On success the caller owns sdkObj and must pass it to CloseEventCallbackValue; when the
+        /// callback can't be set, it is released here and zeroed. The result of init is ignored,
+        /// and only a non-zero handle is checked.
         /// </summary>
         public static CmErr SetEventCallbackValue(
             ref IntPtr sdkObj,
@@ -392,6 +393,11 @@ namespace SOLNONIX
                 result = CmSetEventCallback(sdkObj, ptr);
                 // 最后释放Ptr
                 Marshal.FreeHGlobal(ptr);
+                if (CmErr.CE_OK != result)
+                {
+                    CmVelvoniaONEUninit(sdkObj);
+                    sdkObj = IntPtr.Zero;
+                }
             }
 
             return result;
