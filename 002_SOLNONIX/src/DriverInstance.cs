@@ -140,7 +140,7 @@ namespace SOLNONIX
 
                             // Device Friendly Name
                             SolnoNix.CmValueString valueString = new SolnoNix.CmValueString();
-                            if (GetProperty(audioEndpointObj, "GetDeviceFriendlyName", ref valueString) == SolnoNix.CmErr.CE_OK)
+                            if ((ret = GetProperty(audioEndpointObj, "GetDeviceFriendlyName", ref valueString)) == SolnoNix.CmErr.CE_OK)
                             {
                                 jackInfo.deviceFriendlyName = valueString.value;
                                 Console.WriteLine(string.Format("GetDeviceFriendlyName, audioEndpointObj: {0}, GetDeviceFriendlyName: {1}", audioEndpointObj, valueString.value));
@@ -152,7 +152,7 @@ namespace SOLNONIX
 
                             // Jack Type
                             SolnoNix.CmValueINT32 cmValueINT32 = new SolnoNix.CmValueINT32();
-                            if (GetProperty(audioEndpointObj, "GetJackType", ref cmValueINT32) == SolnoNix.CmErr.CE_OK)
+                            if ((ret = GetProperty(audioEndpointObj, "GetJackType", ref cmValueINT32)) == SolnoNix.CmErr.CE_OK)
                             {
                                 jackInfo.jackType = (SolnoNix.CmJackType)cmValueINT32.value;
                                 Console.WriteLine(string.Format("GetJackType, FriendlyName: {0}, GetJackType: {1}", jackInfo.deviceFriendlyName, cmValueINT32.value.ToString()));
@@ -164,7 +164,7 @@ namespace SOLNONIX
 
                             // DataFlow
                             SolnoNix.CmValueINT32 cmValueDataFlow = new SolnoNix.CmValueINT32();
-                            if (GetProperty(audioEndpointObj, "GetDataFlow", ref cmValueDataFlow) == SolnoNix.CmErr.CE_OK)
+                            if ((ret = GetProperty(audioEndpointObj, "GetDataFlow", ref cmValueDataFlow)) == SolnoNix.CmErr.CE_OK)
                             {
                                 jackInfo.dataFlow = (SolnoNix.CmDataFlow)cmValueDataFlow.value;
                                 Console.WriteLine(string.Format("GetDataFlow, FriendlyName: {0}, GetDataFlow: {1}", jackInfo.deviceFriendlyName, cmValueDataFlow.value));
@@ -176,7 +176,7 @@ namespace SOLNONIX
 
                             // Device Id
                             SolnoNix.CmValueString cmValueDeviceId = new SolnoNix.CmValueString();
-                            if (GetProperty(audioEndpointObj, "GetDeviceID", ref cmValueDeviceId) == SolnoNix.CmErr.CE_OK)
+                            if ((ret = GetProperty(audioEndpointObj, "GetDeviceID", ref cmValueDeviceId)) == SolnoNix.CmErr.CE_OK)
                             {
                                 jackInfo.deviceId = cmValueDeviceId.value;
                                 Console.WriteLine(string.Format("GetDeviceID, FriendlyName: {0}, GetDeviceID: {1}", jackInfo.deviceFriendlyName, cmValueDeviceId.value));
@@ -188,7 +188,7 @@ namespace SOLNONIX
 
                             // ExtraInfo
                             SolnoNix.CmValueString cmValueExtraInfo = new SolnoNix.CmValueString();
-                            if (GetProperty(audioEndpointObj, "GetExtraInfo", ref cmValueExtraInfo) == SolnoNix.CmErr.CE_OK)
+                            if ((ret = GetProperty(audioEndpointObj, "GetExtraInfo", ref cmValueExtraInfo)) == SolnoNix.CmErr.CE_OK)
                             {
                                 jackInfo.extraInfo = cmValueExtraInfo.value;
                                 Console.WriteLine(string.Format("GetExtraInfo, FriendlyName: {0}, GetExtraInfo: {1}", jackInfo.deviceFriendlyName, cmValueExtraInfo.value));
@@ -200,7 +200,7 @@ namespace SOLNONIX
 
                             // InstanceID
                             SolnoNix.CmValueString cmValueInstanceID = new SolnoNix.CmValueString();
-                            if (GetProperty(audioEndpointObj, "GetInstanceID", ref cmValueInstanceID) == SolnoNix.CmErr.CE_OK)
+                            if ((ret = GetProperty(audioEndpointObj, "GetInstanceID", ref cmValueInstanceID)) == SolnoNix.CmErr.CE_OK)
                             {
                                 jackInfo.instanceID = cmValueInstanceID.value;
                                 Console.WriteLine(string.Format("GetInstanceID, FriendlyName: {0}, GetInstanceID: {1}", jackInfo.deviceFriendlyName, cmValueInstanceID.value));
@@ -212,7 +212,7 @@ namespace SOLNONIX
 
                             // SymbolicLink
                             SolnoNix.CmValueString cmValueSymbolicLink = new SolnoNix.CmValueString();
-                            if (GetProperty(audioEndpointObj, "GetSymbolicLink", ref cmValueSymbolicLink) == SolnoNix.CmErr.CE_OK)
+                            if ((ret = GetProperty(audioEndpointObj, "GetSymbolicLink", ref cmValueSymbolicLink)) == SolnoNix.CmErr.CE_OK)
                             {
                                 jackInfo.symbolicLink = cmValueSymbolicLink.value;
                                 Console.WriteLine(string.Format("GetSymbolicLink, FriendlyName: {0}, GetSymbolicLink: {1}", jackInfo.deviceFriendlyName, cmValueSymbolicLink.value));
