@@ -33,12 +33,13 @@ namespace Helper
         }
         public static int GetLocalMachineRegistryDataInt(string lpSubKey, string lpValueName)
         {
-            // Opened read-only and never disposed. On a 64-bit OS a 32-bit process sees the
-            // WOW6432Node view of this key.
+            // Opened read-only and closed once the value is read. On a 64-bit OS a 32-bit process
+            // sees the WOW6432Node view of this key.
             RegistryKey key = Registry.LocalMachine.OpenSubKey(lpSubKey);
             if (key != null)
             {
                 object value = key.GetValue(lpValueName);
+                key.Close();
                 if (value == null)
                 {
                     // -1 means the value is absent and -2 means the key is absent, so callers can
@@ -62,6 +63,7 @@ namespace Helper
             if (key != null)
             {
                 object value = key.GetValue(lpValueName);
+                key.Close();
                 if (value == null)
                 {
                     return -1;
@@ -81,7 +83,7 @@ namespace Helper
             RegistryKey key = Registry.CurrentUser.OpenSubKey(lpSubKey, true);
             if (key != null)
             {
-                key.SetValue(lpValueName, data, RegistryValueKind.DWord);
+                using (key) key.SetValue(lpValueName, data, RegistryValueKind.DWord);
             }
             else
             {
@@ -89,7 +91,7 @@ namespace Helper
                 key = Registry.CurrentUser.CreateSubKey(lpSubKey, true);
                 if (key != null)
                 {
-                    key.SetValue(lpValueName, data, RegistryValueKind.DWord);
+                    using (key) key.SetValue(lpValueName, data, RegistryValueKind.DWord);
                 }
                 else
                 {
@@ -104,6 +106,7 @@ namespace Helper
             if (key != null)
             {
                 object value = key.GetValue(lpValueName);
+                key.Close();
                 if (value == null) 
                 {
                     return "";
