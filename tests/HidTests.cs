@@ -16,7 +16,6 @@ namespace Tests
 
         public HidTests()
         {
-            driver.HIDEndpointsList.Clear();
             driver.HIDEndpoint = IntPtr.Zero;
         }
 
