@@ -1,5 +1,4 @@
 using System;
-using System.Security.Principal;
 using Microsoft.Win32;
 
 namespace Helper

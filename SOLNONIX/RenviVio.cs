@@ -1,8 +1,6 @@
 using System;
-using System.Linq;
 using System.Runtime.InteropServices;
 using static SOLNONIX.SolnoNix;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace SOLNONIX
 {
