@@ -508,20 +508,20 @@ namespace SOLNONIX
         /// </summary>
         public SolnoNix.CmErr GetHeadTrackingProperty(string propertyName, ref int outValue)
         {
-            SolnoNix.CmValueINT32 cmValoeINT32 = new SolnoNix.CmValueINT32();
-            var ret = GetProperty(headTrackingEndpointObj, propertyName, ref cmValoeINT32);
+            SolnoNix.CmValueINT32 cmValueINT32 = new SolnoNix.CmValueINT32();
+            var ret = GetProperty(headTrackingEndpointObj, propertyName, ref cmValueINT32);
             if (ret == SolnoNix.CmErr.CE_OK)
             {
-                outValue = cmValoeINT32.value;
+                outValue = cmValueINT32.value;
             }
             return ret;
         }
 
         public SolnoNix.CmErr SetHeadTrackingProperty(string propertyName, int inValue)
         {
-            SolnoNix.CmValueINT32 cmValoeINT32 = new SolnoNix.CmValueINT32();
-            cmValoeINT32.value = inValue;
-            return SetProperty(headTrackingEndpointObj, propertyName, cmValoeINT32);
+            SolnoNix.CmValueINT32 cmValueINT32 = new SolnoNix.CmValueINT32();
+            cmValueINT32.value = inValue;
+            return SetProperty(headTrackingEndpointObj, propertyName, cmValueINT32);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace SOLNONIX
     public class RenviVio
     {
         /// <summary>
-        /// Set by GetTargetAduioEndpoint from the last string it read, which is the device ID when
+        /// Set by GetTargetAudioEndpoint from the last string it read, which is the device ID when
         /// a device ID was given and otherwise the friendly name or "".
         /// </summary>
         public static string strFoundDeviceID = "";                 // deviceFriendlyName,deviceId的值来自AudioEndpoint
@@ -112,29 +112,29 @@ namespace SOLNONIX
         /// name or ID contains the filter text. Returns IntPtr.Zero when the count fails or nothing
         /// matches.
         /// </summary>
-        private static IntPtr GetTargetAduioEndpoint(IntPtr sdkObj,
+        private static IntPtr GetTargetAudioEndpoint(IntPtr sdkObj,
             CmDataFlow dataFlow,
             string friendlyName,
             string deviceID)
         {
-            IntPtr intPtr = IntPtr.Zero;
+            IntPtr audioEndpointObj = IntPtr.Zero;
             int count = 0;
             if (CmErr.CE_OK != CmGetAudioEndpointCount(sdkObj, ref count))
             {
-                return intPtr;
+                return audioEndpointObj;
             }
             else
             {
                 for (int i = 0; i < count; ++i)
                 {
-                    if (CmErr.CE_OK == CmGetAudioEndpointByIndex(sdkObj, i, ref intPtr))
+                    if (CmErr.CE_OK == CmGetAudioEndpointByIndex(sdkObj, i, ref audioEndpointObj))
                     {
                         // 验证datafolow 
                         CmValueINT32 pvs;
                         pvs = default(CmValueINT32);
                         // A failed data-flow read rejects the endpoint, so endpoints of the other
                         // direction are never checked further.
-                        if (CmErr.CE_OK == GetProperty(sdkObj, intPtr, "GetDataFlow", ref pvs) && pvs.value == (int)dataFlow)
+                        if (CmErr.CE_OK == GetProperty(sdkObj, audioEndpointObj, "GetDataFlow", ref pvs) && pvs.value == (int)dataFlow)
                         {
                             // 验证friendly Name
                             CmValueString pvs1;
@@ -143,7 +143,7 @@ namespace SOLNONIX
                             {
                                 // This is a substring match, so "Speaker" also matches "Speakers
                                 // (USB)". A failed name read rejects the endpoint.
-                                if (CmErr.CE_OK != GetProperty(sdkObj, intPtr, "GetDeviceFriendlyName", ref pvs1) || !pvs1.value.Contains(friendlyName))
+                                if (CmErr.CE_OK != GetProperty(sdkObj, audioEndpointObj, "GetDeviceFriendlyName", ref pvs1) || !pvs1.value.Contains(friendlyName))
                                 {
                                     continue;
                                 }
@@ -154,7 +154,7 @@ namespace SOLNONIX
                                 // pvs1 is reused, so after this read it holds the device ID
                                 // instead of the friendly name. strFoundDeviceID therefore depends
                                 // on which filters ran.
-                                if (CmErr.CE_OK != GetProperty(sdkObj, intPtr, "GetDeviceID", ref pvs1) || !pvs1.value.Contains(deviceID))
+                                if (CmErr.CE_OK != GetProperty(sdkObj, audioEndpointObj, "GetDeviceID", ref pvs1) || !pvs1.value.Contains(deviceID))
                                 {
                                     continue;
                                 }
@@ -162,9 +162,9 @@ namespace SOLNONIX
                             // 验证 JackType
                             if (dataFlow == CmDataFlow.CDF_Render && strRenderJackType != "")
                             {
-                                // The return code is ignored. On a failed read, pvs still holds
-                                // the data-flow value, and that value is what gets compared.
-                                GetProperty(sdkObj, intPtr, "GetJackType", ref pvs);
+                                // The return code is ignored. A zeroed struct is sent, so a
+                                // failed read that leaves it as it was compares as CJT_Unknown.
+                                GetProperty(sdkObj, audioEndpointObj, "GetJackType", ref pvs);
                                 if (pvs.value != (int)ToJackType(strRenderJackType))
                                 {
                                     continue;
@@ -172,7 +172,7 @@ namespace SOLNONIX
                             }
                             if (dataFlow == CmDataFlow.CDF_Capture && strCaptureJackType != "")
                             {
-                                GetProperty(sdkObj, intPtr, "GetJackType", ref pvs);
+                                GetProperty(sdkObj, audioEndpointObj, "GetJackType", ref pvs);
                                 if (pvs.value != (int)ToJackType(strCaptureJackType))
                                 {
                                     continue;
@@ -182,7 +182,7 @@ namespace SOLNONIX
                             // A "?." is needed because pvs1 stays default, with a null value, when
                             // both filters are empty.
                             strFoundDeviceID = pvs1.value?.ToString() ?? "";
-                            return intPtr;
+                            return audioEndpointObj;
                         }
                     }
                 }
@@ -201,26 +201,26 @@ namespace SOLNONIX
            string deviceID)
         {
             int _result = 0;
-            IntPtr audioEndpointObj = IntPtr.Zero;
+            IntPtr sdkObj = IntPtr.Zero;
             // 直接获取 AudioEndPointObj 
-            if (CmErr.CE_OK != CmVelvoniaONEInit(ref audioEndpointObj))
+            if (CmErr.CE_OK != CmVelvoniaONEInit(ref sdkObj))
             {
                 return -1;
             }
 
-            if (CmErr.CE_OK != CmRebuildDeviceList(audioEndpointObj))
+            if (CmErr.CE_OK != CmRebuildDeviceList(sdkObj))
             {
                 _result = -2;
             }
             else
             {
                 // 设置指定audioEndpoint属性值
-                IntPtr intPtr = GetTargetAduioEndpoint(
-                    audioEndpointObj,
+                IntPtr audioEndpointObj = GetTargetAudioEndpoint(
+                    sdkObj,
                   dataFlow,
                   deviceFriendlyName,
                   deviceID);
-                if (intPtr == IntPtr.Zero)
+                if (audioEndpointObj == IntPtr.Zero)
                 {
                     _result = -3;
                 }
@@ -229,7 +229,7 @@ namespace SOLNONIX
                     CmErr result = CmErr.CE_UnknownError;
                     CmValueINT32 pvs = new CmValueINT32();
                     pvs.value = _value;
-                    SetProperty(audioEndpointObj, intPtr, key, pvs, ref result);
+                    SetProperty(sdkObj, audioEndpointObj, key, pvs, ref result);
                     if (CmErr.CE_OK != result)
                     {
                         _result = -4;
@@ -238,7 +238,7 @@ namespace SOLNONIX
             }
 
             // Uninit runs after every failure past init, which keeps the SDK object from leaking.
-            if (CmErr.CE_OK != CmVelvoniaONEUninit(audioEndpointObj))
+            if (CmErr.CE_OK != CmVelvoniaONEUninit(sdkObj))
             {
                 return -5;
             }
@@ -258,26 +258,26 @@ namespace SOLNONIX
            string deviceID)
         {
             int _result = 0;
-            IntPtr audioEndpointObj = IntPtr.Zero;
+            IntPtr sdkObj = IntPtr.Zero;
             // 直接获取 AudioEndPointObj 
-            if (CmErr.CE_OK != CmVelvoniaONEInit(ref audioEndpointObj))
+            if (CmErr.CE_OK != CmVelvoniaONEInit(ref sdkObj))
             {
                 return -1;
             }
 
-            if (CmErr.CE_OK != CmRebuildDeviceList(audioEndpointObj))
+            if (CmErr.CE_OK != CmRebuildDeviceList(sdkObj))
             {
                 _result = -2;
             }
             else
             {
                 // 读取指定audioEndpoint属性值
-                IntPtr intPtr = GetTargetAduioEndpoint(
-                    audioEndpointObj,
+                IntPtr audioEndpointObj = GetTargetAudioEndpoint(
+                    sdkObj,
                   dataFlow,
                   deviceFriendlyName,
                   deviceID);
-                if (intPtr == IntPtr.Zero)
+                if (audioEndpointObj == IntPtr.Zero)
                 {
                     _result = -3;
                 }
@@ -286,7 +286,7 @@ namespace SOLNONIX
                     CmErr result = CmErr.CE_UnknownError;
                     CmValueINT32 pvs;
                     pvs = default(CmValueINT32);
-                    pvs = GetProperty(audioEndpointObj, intPtr, key, pvs, ref result);
+                    pvs = GetProperty(sdkObj, audioEndpointObj, key, pvs, ref result);
                     if (CmErr.CE_OK != result)
                     {
                         _result = -4;
@@ -298,7 +298,7 @@ namespace SOLNONIX
                 }
             }
 
-            if (CmErr.CE_OK != CmVelvoniaONEUninit(audioEndpointObj))
+            if (CmErr.CE_OK != CmVelvoniaONEUninit(sdkObj))
             {
                 return -5;
             }
@@ -313,14 +313,14 @@ namespace SOLNONIX
         public static int CheckDeviceIDExist(string deviceID, ref bool deviceExist)
         {
             int _result = 0;
-            IntPtr audioEndpointObj = IntPtr.Zero;
+            IntPtr sdkObj = IntPtr.Zero;
             // 直接获取 AudioEndPointObj 
-            if (CmErr.CE_OK != CmVelvoniaONEInit(ref audioEndpointObj))
+            if (CmErr.CE_OK != CmVelvoniaONEInit(ref sdkObj))
             {
                 return -1;
             }
 
-            if (CmErr.CE_OK != CmRebuildDeviceList(audioEndpointObj))
+            if (CmErr.CE_OK != CmRebuildDeviceList(sdkObj))
             {
                 _result = -2;
             }
@@ -330,12 +330,12 @@ namespace SOLNONIX
                 // here, so a device ID can be reported as missing because of its jack type.
                 deviceExist = false;
                 // 搜索播放设备
-                IntPtr intPtr = GetTargetAduioEndpoint(
-                    audioEndpointObj,
+                IntPtr audioEndpointObj = GetTargetAudioEndpoint(
+                    sdkObj,
                   CmDataFlow.CDF_Render,
                   "",
                   deviceID);
-                if (intPtr != IntPtr.Zero)
+                if (audioEndpointObj != IntPtr.Zero)
                 {
                     deviceExist = true;
                     _result = 0;
@@ -343,12 +343,12 @@ namespace SOLNONIX
                 else
                 {
                     // 搜索录音设备
-                    intPtr = GetTargetAduioEndpoint(
-                        audioEndpointObj,
+                    audioEndpointObj = GetTargetAudioEndpoint(
+                        sdkObj,
                       CmDataFlow.CDF_Capture,
                       "",
                       deviceID);
-                    if (intPtr != IntPtr.Zero)
+                    if (audioEndpointObj != IntPtr.Zero)
                     {
                         deviceExist = true;
                         _result = 0;
@@ -357,7 +357,7 @@ namespace SOLNONIX
                 }
             }
 
-            if (CmErr.CE_OK != CmVelvoniaONEUninit(audioEndpointObj))
+            if (CmErr.CE_OK != CmVelvoniaONEUninit(sdkObj))
             {
                 return -5;
             }
