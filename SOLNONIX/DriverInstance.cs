@@ -28,10 +28,10 @@ namespace SOLNONIX
 
         /// <summary>
         /// Input report ID an endpoint must report as its InputValueCapReportID to be picked by
-        /// OnHIDInit. It is compared after conversion to int.
+        /// OnHIDInit.
         /// </summary>
-        private const ulong HIDInputReportID = 0x55;
-        public List<JackDeviceInfo> JackDeviceList = new System.Collections.Generic.List<JackDeviceInfo>();
+        private const int HIDInputReportID = 0x55;
+        public List<JackDeviceInfo> JackDeviceList = new List<JackDeviceInfo>();
         public List<IntPtr> HIDEndpointsList = new List<IntPtr>();
         public IntPtr headTrackingEndpointObj = IntPtr.Zero;
         public IntPtr HIDEndpoint = IntPtr.Zero;
@@ -113,7 +113,7 @@ namespace SOLNONIX
             JackDeviceList.Clear();
 
             SolnoNix.CmErr ret = SolnoNix.CmRebuildDeviceList(sdkObj);
-            Console.WriteLine(string.Format("CmRebuildDeviceList", new object[] { }));
+            Console.WriteLine("CmRebuildDeviceList");
 
             if (ret == SolnoNix.CmErr.CE_OK)
             {
@@ -301,7 +301,7 @@ namespace SOLNONIX
                             {
                                 // A match requires the HID VID/PID chosen beforehand, so
                                 // HIDSDKInit or FindHeadTrackingEndpoint must have run first.
-                                if ((cmValueVID.value == HIDVID) && (cmValuePID.value == HIDPID) && (InputValueCapReportID.value == Convert.ToInt32(HIDInputReportID)))
+                                if ((cmValueVID.value == HIDVID) && (cmValuePID.value == HIDPID) && (InputValueCapReportID.value == HIDInputReportID))
                                 {
                                     ret = HIDSDK.CmErr.CE_OK;
                                     HIDEndpoint = hidEndpointObj;
@@ -321,7 +321,7 @@ namespace SOLNONIX
                 }
                 if (ret != HIDSDK.CmErr.CE_OK)
                 {
-                    Console.WriteLine(string.Format("HID Device not found", new object[] { }));
+                    Console.WriteLine("HID Device not found");
                 }
             }
             return ret;

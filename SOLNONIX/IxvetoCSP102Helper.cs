@@ -104,7 +104,7 @@ namespace SOLNONIX
                 return -9;
             }
 
-            int itemp = enable == true ? 1 : 0;
+            int itemp = enable ? 1 : 0;
 
             return RenviVio.SetProperty(strPropType, itemp, dataFlow, strHIDOrHeadset, strSettingVid);
         }

@@ -130,15 +130,13 @@ namespace SOLNONIX
                     if (CmErr.CE_OK == CmGetAudioEndpointByIndex(sdkObj, i, ref audioEndpointObj))
                     {
                         // 验证datafolow 
-                        CmValueINT32 pvs;
-                        pvs = default(CmValueINT32);
+                        CmValueINT32 pvs = default(CmValueINT32);
                         // A failed data-flow read rejects the endpoint, so endpoints of the other
                         // direction are never checked further.
                         if (CmErr.CE_OK == GetProperty(sdkObj, audioEndpointObj, "GetDataFlow", ref pvs) && pvs.value == (int)dataFlow)
                         {
                             // 验证friendly Name
-                            CmValueString pvs1;
-                            pvs1 = default(CmValueString);
+                            CmValueString pvs1 = default(CmValueString);
                             if (friendlyName != "")
                             {
                                 // This is a substring match, so "Speaker" also matches "Speakers
@@ -179,9 +177,9 @@ namespace SOLNONIX
                                 }
                             }
 
-                            // A "?." is needed because pvs1 stays default, with a null value, when
+                            // A "??" is needed because pvs1 stays default, with a null value, when
                             // both filters are empty.
-                            strFoundDeviceID = pvs1.value?.ToString() ?? "";
+                            strFoundDeviceID = pvs1.value ?? "";
                             return audioEndpointObj;
                         }
                     }
@@ -284,9 +282,7 @@ namespace SOLNONIX
                 else
                 {
                     CmErr result = CmErr.CE_UnknownError;
-                    CmValueINT32 pvs;
-                    pvs = default(CmValueINT32);
-                    pvs = GetProperty(sdkObj, audioEndpointObj, key, pvs, ref result);
+                    CmValueINT32 pvs = GetProperty(sdkObj, audioEndpointObj, key, default(CmValueINT32), ref result);
                     if (CmErr.CE_OK != result)
                     {
                         _result = -4;
