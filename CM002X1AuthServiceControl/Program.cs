@@ -11,15 +11,12 @@ namespace CM002X1AuthServiceControl
         }
         static void Main(string[] args)
         {
-            string lpSubKey;
-            string pathname;
-            int refCount = 0;
             int exitCode = 0;
-            lpSubKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\SharedDLLs";
+            string lpSubKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\SharedDLLs";
             // The value name under SharedDLLs is the full file path, so this string must match the
             // registered path exactly, including case-insensitive spelling and separators.
-            pathname = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonProgramFiles) + @"\CM002X1\CM002X1AuthService.exe";
-            refCount = Tools.GetLocalMachineRegistryDataInt(lpSubKey, pathname);
+            string pathname = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles) + @"\CM002X1\CM002X1AuthService.exe";
+            int refCount = Tools.GetLocalMachineRegistryDataInt(lpSubKey, pathname);
             DebugMessageWriteLine("CM002X1AuthService Count: " + refCount.ToString());
 
             // The threshold of 1 treats this uninstall as the last user; -1 (value missing) and -2

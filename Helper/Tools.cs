@@ -9,12 +9,7 @@ namespace Helper
         {
 
             string KeyName = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
-            string productName = Registry.GetValue(KeyName, "productName", "").ToString();
-            string CSDVersion = Registry.GetValue(KeyName, "ReleaseId", "").ToString();
-            string CurrentVersion = Environment.OSVersion.Version.ToString();
-            bool bIsOS64 = Environment.Is64BitOperatingSystem;
             string CurrentBuildNumber = Registry.GetValue(KeyName, "CurrentBuildNumber", "").ToString();
-            string UBR = Registry.GetValue(KeyName, "UBR", "").ToString();
             try
             {
                 // Build 22000 is the first Windows 11 build; any missing or non-numeric value
